@@ -113,5 +113,46 @@ namespace DralaFen.DrateRen
         PrimaryBoardOverTemperature = 0x2
     }
 
+    public enum AnalogScalingLevel
+    {
+        [Command( "3" )]
+        Volt3,
+        [Command( "5" )]
+        Volt5,
+        [Command( "10" )]
+        Volt10
+    }
+
+    public enum AnalogOutputMode
+    {
+        [Command( "DISABLED" )]
+        Disabled,
+        [Command( "ENABLED" )]
+        Enabled
+    }
+
+    public enum ControlSource
+    {
+        [Command( "REMOTE" )]
+        Remote,
+        [Command( "LOCAL" )]
+        Local
+    }
+
+    /// <summary>
+    /// Register replies are cast into these; bits with no member pass through.
+    /// </summary>
+    [Flags]
+    public enum HardwareStatusFlags
+    {
+        None = 0x0
+    }
+
+    [Flags]
+    public enum ErrorConditionFlags
+    {
+        None = 0x0
+    }
+
     #endregion
 }

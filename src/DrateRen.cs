@@ -181,9 +181,9 @@ namespace DralaFen.DrateRen
             this.CurrentRating = double.Parse(modelMatch.Groups["current"].Value, CultureInfo.InvariantCulture);
             // Power rating follows the family group alone, not the voltage or current: "Bench"
             // gives 600 and anything else the regex accepts, which can only be "Rack", gives 1500.
-            // The comparison is case-sensitive while the regex ignores case, so "bench 30-20 XR"
-            // matches yet gets 1500.
-            this.PowerRating = modelMatch.Groups["family"].Value == "Bench" ? 600 : 1500;
+            // The comparison ignores case as the regex does, so "bench 30-20 XR" gets 600 too.
+            this.PowerRating = string.Equals(modelMatch.Groups["family"].Value, "Bench", StringComparison.OrdinalIgnoreCase) ? 600 : 1500;
+            this.CollectionStyleRepCaps[typeof(DrateRenOutputChannel)] = new DrateRenOutputChannel(this);
         }
 
         /// <summary>
