@@ -357,10 +357,13 @@ public sealed class DrateRenTests : IDisposable
         IDrateRenSystem system = this.Open().System;
         system.IOTimeout = PrecisionTimeSpan.FromMilliseconds(1500.9);
         Assert.Equal(1500, system.IOTimeout.TotalMilliseconds);
+        system.IOTimeout = PrecisionTimeSpan.FromMilliseconds(100);
+        Assert.Throws<TimeoutException>(() => system.ReadString());
         system.DirectIO.PrintfAndFlush("VOLT %0.15g\nVOLT?\n", 7.25);
         system.DirectIO.Scanf<double>("%f%*t", out double level);
         Assert.Equal(7.25, level);
         system.WriteString("SYST:VERS?\nSYST:CAP?\n");
+        Thread.Sleep(200); // both replies have arrived: only the line-feed termination splits them
         Assert.Equal(("1999.0\n", "(DCPSUPPLY WITH MEASURE)\n"), (system.ReadString(), system.ReadString()));
         system.WriteBytes(Encoding.ASCII.GetBytes("*IDN?\n"));
         Assert.StartsWith("DralaFen,Bench 30-20 XR,", Encoding.ASCII.GetString(system.ReadBytes()));

@@ -207,7 +207,6 @@ namespace SupplyStandIn
                 this.choices[setting] = Choices[setting].Contains(argument.ToUpperInvariant()) ? argument.ToUpperInvariant() : throw OutOfRange();
                 return null;
             }
-            (double volts, double amps, bool constantCurrent) reading = this.Reading();
             switch (header)
             {
                 case "*IDN?": return string.Format("DralaFen,{0},SN0001,1.0", this.model);
@@ -233,8 +232,8 @@ namespace SupplyStandIn
                 case "STAT:QUES:HARD?": return Take(ref this.hardwareEvent);
                 case "STAT:QUES:TEMP:COND?": return this.temperatureCondition.ToString(Invariant);
                 case "STAT:QUES:TEMP?": return Take(ref this.temperatureEvent);
-                case "MEAS:VOLT?": return reading.volts.ToString("G15", Invariant);
-                case "MEAS:CURR?": return reading.amps.ToString("G15", Invariant);
+                case "MEAS:VOLT?": return this.Reading().volts.ToString("G15", Invariant);
+                case "MEAS:CURR?": return this.Reading().amps.ToString("G15", Invariant);
                 case "CAL:CALC:VOLT:PAR": this.voltageCalibration = ParseCalibration(argument); return null;
                 case "CAL:CALC:CURR:PAR": this.currentCalibration = ParseCalibration(argument); return null;
                 case "SYST:MOD:ASC":
@@ -324,11 +323,8 @@ namespace SupplyStandIn
             return (Correct(volts, this.voltageCalibration), Correct(amps, this.currentCalibration), constantCurrent);
         }
 
-        private int OperationCondition()
-        {
-            (double volts, double amps, bool constantCurrent) reading = this.Reading();
-            return this.settings["OUTP"] == 0 ? 0 : 0x100 | (reading.constantCurrent ? 0x400 : 0x200);
-        }
+        private int OperationCondition() =>
+            this.settings["OUTP"] == 0 ? 0 : 0x100 | (this.Reading().constantCurrent ? 0x400 : 0x200);
 
         private int QuestionableCondition() =>
             this.trips | (this.hardwareCondition != 0 ? 0x200 : 0) | (this.temperatureCondition != 0 ? 0x10 : 0);
