@@ -26,6 +26,7 @@ namespace SupplyStandIn
             ["SYST:MOD:AOUT"] = new[] { "DISABLED", "ENABLED" },
         };
         private static readonly int[] ScalingLevels = { 3, 5, 10 };
+        private static readonly string[] StatusEnables = { "STAT:OPER:ENAB", "STAT:QUES:ENAB", "STAT:QUES:HARD:ENAB", "STAT:QUES:TEMP:ENAB" };
 
         private readonly object gate = new object();
         private readonly List<IDisposable> connections = new List<IDisposable>();
@@ -60,7 +61,7 @@ namespace SupplyStandIn
             foreach (string level in new[] { "CURR", "CURR:PROT" }) this.maximum[level] = amps;
             foreach (string level in new[] { "POW", "POW:PROT" }) this.maximum[level] = watts;
             foreach (string register in new[] { "*ESE", "*SRE" }) this.maximum[register] = 255;
-            foreach (string register in new[] { "STAT:OPER:ENAB", "STAT:QUES:ENAB", "STAT:QUES:HARD:ENAB", "STAT:QUES:TEMP:ENAB" }) this.maximum[register] = 32767;
+            foreach (string register in StatusEnables) this.maximum[register] = 32767;
             foreach (string flag in Switches) this.maximum[flag] = 1;
             this.maximum["RSEN:RES"] = 1e7;
             this.Reset();
@@ -222,7 +223,7 @@ namespace SupplyStandIn
                     this.errors.Clear();
                     return null;
                 case "STAT:PRES":
-                    foreach (string register in new[] { "STAT:OPER:ENAB", "STAT:QUES:ENAB", "STAT:QUES:HARD:ENAB", "STAT:QUES:TEMP:ENAB" }) this.settings[register] = 0;
+                    foreach (string register in StatusEnables) this.settings[register] = 0;
                     return null;
                 case "STAT:OPER:COND?": return this.OperationCondition().ToString(Invariant);
                 case "STAT:OPER?": return Take(ref this.operationEvent);
