@@ -1719,8 +1719,8 @@ namespace DralaFen.DrateRen
         }
 
         /// <summary>
-        /// In simulation SetMaxLevel for current changes nothing, unlike the voltage and power
-        /// versions, which set a fixed level.
+        /// In simulation SetMaxLevel stores the model's current rating through the Level setter,
+        /// as the voltage and power versions store theirs.
         /// </summary>
         [MindWorks.Nimbus.DriverMethod]
         void IDrateRenOutputCurrent.SetMaxLevel()
@@ -1728,7 +1728,11 @@ namespace DralaFen.DrateRen
             using (this.AcquireLock())
             {
                 this.CheckDisposed();
-                if (!this.Session.InitOptions.SimulationEnabled)
+                if (this.Session.InitOptions.SimulationEnabled)
+                {
+                    ((IDrateRenOutputCurrent)this).Level = this.CurrentRating;
+                }
+                else
                 {
                     this.IO.FormattedIO.PrintfAndFlush("CURR MAX\n");
                 }
@@ -1891,7 +1895,7 @@ namespace DralaFen.DrateRen
                 this.CheckDisposed();
                 if (this.Session.InitOptions.SimulationEnabled)
                 {
-                    ((IDrateRenOutputVoltage)this).Level = 35d;
+                    ((IDrateRenOutputVoltage)this).Level = this.VoltageRating;
                 }
                 else
                 {
@@ -2015,7 +2019,7 @@ namespace DralaFen.DrateRen
                 this.CheckDisposed();
                 if (this.Session.InitOptions.SimulationEnabled)
                 {
-                    ((IDrateRenOutputPower)this).Level = 600d;
+                    ((IDrateRenOutputPower)this).Level = this.PowerRating;
                 }
                 else
                 {
