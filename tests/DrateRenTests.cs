@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using DralaFen.DrateRen;
 using Ivi.DCPwr;
 using Ivi.Driver;
@@ -68,6 +71,19 @@ public sealed class DrateRenTests : IDisposable
         Assert.Contains("'Tower 30-20 XR' is not valid for the option 'model'", invalid.Message);
         Assert.Contains("Identity query", Assert.Throws<InvalidOperationException>(() => new DrateRen("SIM", true, false, "Simulate=true, DriverSetup=Model=Tower 30-20 XR")).Message);
         Assert.Contains("Identity query", Assert.Throws<InvalidOperationException>(() => new DrateRen(this.StartSupply("Tower 30-20 XR"), true, false)).Message);
+
+        // A rejected instrument gets its connection back: the failed open closes the session it opened.
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        Task<DrateRen> open = Task.Run(() => new DrateRen(string.Format("TCPIP0::127.0.0.1::{0}::SOCKET", ((IPEndPoint)listener.LocalEndpoint).Port), true, false));
+        using TcpClient instrument = listener.AcceptTcpClient();
+        listener.Stop();
+        var reader = new StreamReader(instrument.GetStream(), Encoding.ASCII);
+        Assert.Equal("*IDN?", reader.ReadLine());
+        instrument.GetStream().Write(Encoding.ASCII.GetBytes("DralaFen,Tower 30-20 XR,SN0001,1.0\n"));
+        Assert.Contains("Identity query", Assert.ThrowsAsync<InvalidOperationException>(() => open).Result.Message);
+        instrument.ReceiveTimeout = 2000;
+        Assert.Null(reader.ReadLine());
     }
 
     [Fact]
@@ -418,7 +434,12 @@ public sealed class DrateRenTests : IDisposable
         output.Voltage.SetMaxLevel();
         output.Power.SetMaxLevel();
         output.Current.SetMaxLevel();
-        Assert.Equal((35d, 2d, 600d), (output.Voltage.Level, output.Current.Level, output.Power.Level));
+        Assert.Equal((30d, 20d, 600d), (output.Voltage.Level, output.Current.Level, output.Power.Level));
+        using (var rack = new DrateRen("SIM", false, false, "Simulate=true, DriverSetup=Model=Rack 80-40 XR"))
+        {
+            rack.Output.Power.SetMaxLevel();
+            Assert.Equal(1500, rack.Output.Power.Level);
+        }
         output.Voltage.SetMinLevel();
         output.Current.SetMinLevel();
         output.Power.SetMinLevel();

@@ -136,15 +136,24 @@ namespace MindWorks.Nimbus
                 this.driverLock = SharedLocks.GetOrAdd(accessKey ?? string.Empty, key => new object());
             }
             this.ParseOptions(options ?? string.Empty);
-            if (!this.Session.InitOptions.SimulationEnabled)
+            try
             {
-                this.IO = GlobalResourceManager.Open(resourceName, ioTimeout);
-                this.InitializeIO();
+                if (!this.Session.InitOptions.SimulationEnabled)
+                {
+                    this.IO = GlobalResourceManager.Open(resourceName, ioTimeout);
+                    this.InitializeIO();
+                }
+                this.InitializeIdentification();
+                if (reset)
+                {
+                    this.DefaultImplementation.Inherent.Reset();
+                }
             }
-            this.InitializeIdentification();
-            if (reset)
+            catch
             {
-                this.DefaultImplementation.Inherent.Reset();
+                // A failed open leaves no driver to close, so the session it opened is closed here.
+                this.IO?.Dispose();
+                throw;
             }
         }
 
