@@ -64,7 +64,7 @@ public sealed class DrateRenTests : IDisposable
     }
 
     [Fact]
-    public void ModelCheckRejectsMissingAndInvalidModels()
+    public async Task ModelCheckRejectsMissingAndInvalidModels()
     {
         Assert.Contains("'Model' is missing", Assert.Throws<ArgumentException>(() => new DrateRen("SIM", false, false, "Simulate=true")).Message);
         var invalid = Assert.Throws<ArgumentException>(() => new DrateRen("SIM", false, false, "Simulate=true, DriverSetup=model=Tower 30-20 XR"));
@@ -81,7 +81,7 @@ public sealed class DrateRenTests : IDisposable
         var reader = new StreamReader(instrument.GetStream(), Encoding.ASCII);
         Assert.Equal("*IDN?", reader.ReadLine());
         instrument.GetStream().Write(Encoding.ASCII.GetBytes("DralaFen,Tower 30-20 XR,SN0001,1.0\n"));
-        Assert.Contains("Identity query", Assert.ThrowsAsync<InvalidOperationException>(() => open).Result.Message);
+        Assert.Contains("Identity query", (await Assert.ThrowsAsync<InvalidOperationException>(() => open)).Message);
         instrument.ReceiveTimeout = 2000;
         Assert.Null(reader.ReadLine());
     }
