@@ -128,7 +128,7 @@ namespace DralaFen.DrateRen
 			Ivi.Visa.ITcpipSocketSession tcpip = this.IO as Ivi.Visa.ITcpipSocketSession;
 			if (tcpip != null)
 			{
-				tcpip.TerminationCharacter = (byte) 10; // New Line
+				tcpip.TerminationCharacter = 10; // New Line
 				tcpip.TerminationCharacterEnabled = true;
 				return;
 			}
@@ -139,7 +139,7 @@ namespace DralaFen.DrateRen
 			Ivi.Visa.ISerialSession serial = this.IO as Ivi.Visa.ISerialSession;
 			if (serial != null)
 			{
-				serial.TerminationCharacter = (byte) 10; // New Line
+				serial.TerminationCharacter = 10; // New Line
 				serial.TerminationCharacterEnabled = true;
 
 				// Default serial port settings.
